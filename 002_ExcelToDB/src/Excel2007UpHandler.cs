@@ -92,6 +92,8 @@ namespace ExcelToDB {
                         // The Worksheets collection in this library is 1-based, so the 0-based
                         // index gets + 1.
                         OfficeOpenXml.ExcelWorksheet ws = excel.Workbook.Worksheets[(SheetNumIndex + 1)];
+                        // Drops the row the schema query brought back, as the 97-2003 reader does.
+                        tblStructure.Rows.Clear();
                         // Renaming the template to the sheet name is also what
                         // TablesFromExcelWorksheets relies on to keep table names distinct.
                         tblStructure.TableName = ws.Name;

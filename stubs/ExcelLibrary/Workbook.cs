@@ -27,7 +27,8 @@ namespace ExcelLibrary.SpreadSheet
                     while (reader.Read())
                     {
                         object[] row = new object[reader.FieldCount];
-                        reader.GetValues(row);
+                        for (int column = 0; column < row.Length; column++)
+                            row[column] = reader.GetValue(column);
                         sheet.Cells.Add(row);
                     }
                     book.Worksheets.Add(sheet);
