@@ -342,11 +342,18 @@ namespace SettingsCreator
 
             CurrentSetting.TruncateTable = cbTruncate.Checked;
 
-            // For an existing node, the variable is pointed at a new node, but the tree keeps the
-            // old one.
+            // An existing node is refreshed in place. Selection events are held off meanwhile, so
+            // removing a selected child node does not open the setting again mid-save.
             if (SelectedNode != null)
             {
-                SelectedNode= CurrentSetting.ToNode();
+                tvSettings.AfterSelect -= tvSettings_AfterSelect;
+                TreeNode updated = CurrentSetting.ToNode();
+                SelectedNode.Text = updated.Text;
+                SelectedNode.Nodes.Clear();
+                foreach (TreeNode child in updated.Nodes)
+                    SelectedNode.Nodes.Add((TreeNode)child.Clone());
+                tvSettings.SelectedNode = SelectedNode;
+                tvSettings.AfterSelect += tvSettings_AfterSelect;
             }
             else
             {
