@@ -212,7 +212,6 @@ namespace SqlServer
                 return false;
             }
             Program.Log("Login of user '" + user + "' to database '" + database + "'");
-            reply.EnvChangeDatabase(database);
             reply.LoginAck();
             reply.Done(0, 0);
             return true;
@@ -449,15 +448,6 @@ namespace SqlServer
                 writer.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });   // TDS 7.4
                 BVarChar(Name);
                 writer.Write(new byte[] { 11, 0, 0x0C, 0x38 });
-            }
-
-            public void EnvChangeDatabase(string database)
-            {
-                writer.Write((byte)0xE3);
-                writer.Write((ushort)(1 + 1 + database.Length * 2 + 1));
-                writer.Write((byte)1);
-                BVarChar(database);
-                writer.Write((byte)0);
             }
 
             public void Error(int number, byte severity, string message)
