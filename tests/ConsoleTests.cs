@@ -28,6 +28,16 @@ namespace Tests
             Assert.DoesNotContain("Awaiting Input", output);
         }
 
+        [Fact]
+        public void AFileOfAnotherTypeIsReported()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "sales-" + System.Guid.NewGuid() + ".csv");
+            File.WriteAllText(file, "Id,Name\n1,Alice\n");
+            string output = Programs.Import("/SVRName:x", "/DBName:d", "/TBLName:t", "/FileName:" + file);
+            Assert.Contains("This version ExcelToDB only Supports .xls and .xlsx files", output);
+            Assert.Contains("Awaiting Input", output);
+        }
+
         [Theory]
         [InlineData(null, "Settings XML File does not exist or access is denied.")]
         [InlineData("<ExcelToDB_Settings><Versioning><Version>0.9</Version><Compatibility>0.9</Compatibility></Versioning></ExcelToDB_Settings>",

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using ExcelToDB;
 using Xunit;
 
 namespace Tests
@@ -26,7 +27,7 @@ namespace Tests
             Server = "127.0.0.1," + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             string schema = Path.GetTempFileName();
-            File.WriteAllText(schema, string.Concat(new[] { "XlsxSales", "XlsSales", "SheetTwo", "Rows", "Kept", "Locked" }.Select(t => "CREATE TABLE " + t + Columns)));
+            File.WriteAllText(schema, string.Concat(new[] { "XlsxSales", "XlsSales", "SheetTwo", "Rows", "Kept", "Locked", "Guarded" }.Select(t => "CREATE TABLE " + t + Columns)));
             server = Programs.Start("SqlServer.exe", Server.Split(',')[1], User, Password, schema);
             ManualResetEvent listening = new ManualResetEvent(false);
             server.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.Contains("listening")) listening.Set(); };
@@ -102,6 +103,33 @@ namespace Tests
             standIn.Import("Kept", "data/sales.xlsx");
             standIn.Import("Kept", "data/sales.xlsx", "/TrnctTBL:F");
             Assert.Equal(new[] { 1, 2, 3, 1, 2, 3 }, Ids(standIn.Read("Kept")));
+        }
+
+        [Fact]
+        public void AFailedReadLeavesTheTableAsItWas()
+        {
+            standIn.Import("Guarded", "data/sales.xlsx");
+            string output = Programs.Import("/XMLFile:" + Programs.SettingsFile(Programs.Setting("data/sales.xlsx", standIn.Server, "Guarded", true, 2, -1, 9)));
+            Assert.Contains("Index was out of range", output);
+            Assert.DoesNotContain("Successfully Processed", output);
+            Assert.Equal(new[] { 1, 2, 3 }, Ids(standIn.Read("Guarded")));
+        }
+
+        [Fact]
+        public void SeveralSheetsReadIntoOneDataSet()
+        {
+            Type reader = typeof(ExcelDB).Assembly.GetType("ExcelToDB.Excel2007UpHandler");
+            object handler = Activator.CreateInstance(reader, "data/sales.xlsx", new ConnectionString(new SvrDbInfo(standIn.Server, "Shop", "XlsxSales"), 30), true, 2, -1);
+            DataSet structures = new DataSet();
+            foreach (string name in new[] { "First", "Second" })
+            {
+                DataTable structure = standIn.Read("XlsxSales").Clone();
+                structure.TableName = name;
+                structures.Tables.Add(structure);
+            }
+            DataSet sheets = (DataSet)reader.GetMethod("TablesFromExcelWorksheets").Invoke(handler, new object[] { structures });
+            Assert.Equal(new[] { "Sales", "More" }, sheets.Tables.Cast<DataTable>().Select(t => t.TableName));
+            Assert.Equal(new[] { 10, 11 }, Ids(sheets.Tables[1]));
         }
 
         [Theory]

@@ -143,9 +143,9 @@ namespace ExcelToDB {
             for(int i = 0; i < dsStructures.Tables.Count; i++) {
                 // The structure at position i is paired with worksheet i. Any non-null result is
                 // added, including tables filled only partly after an error.
-                DataTable tblTemp = TableFromExcelWorksheet(dsStructures.Tables[i],i);
-                // DataSet.Add throws if the table already belongs to another DataSet or if two
-                // sheets share a name.
+                // A copy is read into, since a table still in dsStructures cannot join ExcDataSet.
+                DataTable tblTemp = TableFromExcelWorksheet(dsStructures.Tables[i].Copy(),i);
+                // DataSet.Add throws if two sheets share a name.
                 if(tblTemp != null) ExcDataSet.Tables.Add(tblTemp);
             }
             return ExcDataSet;

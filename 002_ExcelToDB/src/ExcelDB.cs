@@ -102,9 +102,8 @@ namespace ExcelToDB {
                     ExcelHandler = new Excel2007UpHandler(FileName, ConnInfo, TrunctTBL, X_StartRow, X_EndRow);
                     break;
                 default:
-                    // Raised in the constructor, before any subscriber can be attached, so the
-                    // error is effectively lost. ExcelHandler stays null and ReadExcelIntoDatabase
-                    // will then throw NullReferenceException.
+                    // Raised in the constructor, before any subscriber can be attached.
+                    // ExcelHandler stays null, and ReadExcelIntoDatabase raises the error again.
                     WriteError(new NotSupportedException("This version ExcelToDB only Supports .xls and .xlsx files"));
                     return;
             }
@@ -173,14 +172,20 @@ namespace ExcelToDB {
         /// Executes The Order Of Operations
         /// </summary>
         public void ReadExcelIntoDatabase(int SheetNumber) {
-            // The delete runs before the worksheet is read, so a failed read still leaves the
-            // table emptied.
+            if(ExcelHandler == null) {
+                WriteError(new NotSupportedException("This version ExcelToDB only Supports .xls and .xlsx files"));
+                return;
+            }
+            // The schema query and the worksheet are read before the delete; an error in either
+            // leaves the table as it was.
+            bool readFailed = false;
+            stctMessageHandler.ErrorHandler onReadError = exc => readFailed = true;
+            ExcelHandler.ErrorEvent += onReadError;
+            DataTable ExcelTable = ExcelHandler.TableFromExcelWorksheet(SheetNumber);
+            ExcelHandler.ErrorEvent -= onReadError;
+            if(readFailed) return;
             if(ExcelHandler.TrnctTBL) ExcelHandler.sqlHandler.TruncateSQLTable();
-            // The schema query runs on a second connection after the delete. A null table from a
-            // failed read reaches the SQL handler, whose catch reports the resulting exception.
-            ExcelHandler.sqlHandler.ReadExcelIntoDatabase(
-                ExcelHandler.TableFromExcelWorksheet(SheetNumber)
-            );
+            ExcelHandler.sqlHandler.ReadExcelIntoDatabase(ExcelTable);
         }
     }
 
