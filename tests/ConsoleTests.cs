@@ -18,7 +18,7 @@ namespace Tests
         [InlineData("/SVRName:x", "DBName was not specified|TBLName was not specified|FileName was not specified")]
         [InlineData("/SVRName:x /DBName:d /TBLName:t /FileName:data/none.xlsx", "Excel File does not exist in the Location")]
         [InlineData("/SVRName:x /DBName:d /TBLName:t /FileName:data/sales.xlsx /XStartRow:5 /XEndRow:2", "XStartRow cannot be greater than XEndRow")]
-        [InlineData("/XEndRow:two", "XEndRow is not a valid int32|SVRName was not specified")]
+        [InlineData("/SVRName:x /DBName:d /TBLName:t /FileName:data/sales.xlsx /XEndRow:two", "XEndRow is not a valid int32")]
         public void AMistakeIsReportedAndTheImportStops(string args, string messages)
         {
             string output = Programs.Import(args.Split(' '));

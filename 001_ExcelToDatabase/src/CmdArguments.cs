@@ -17,6 +17,7 @@ namespace ExcelToDatabase
         private bool _TrnctTBL;
         private int _X_StartRow;
         private int _X_EndRow;
+        private bool _X_RowNotNumeric;
         private string _XMLFile;
 
         public bool Help
@@ -83,6 +84,12 @@ namespace ExcelToDatabase
         {
             get { return _X_EndRow; }
             set { _X_EndRow = value; }
+        }
+
+        public bool X_RowNotNumeric
+        {
+            get { return _X_RowNotNumeric; }
+            set { _X_RowNotNumeric = value; }
         }
 
         public string XMLFile

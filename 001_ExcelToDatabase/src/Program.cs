@@ -25,8 +25,8 @@ namespace ExcelToDatabase
             }
 
             // A settings file takes over entirely, and every single-sheet switch is ignored in
-            // that mode.
-            if (Arguments.XMLFile == null)
+            // that mode. A blank one counts as absent, as in RequirementsValid.
+            if (Arguments.XMLFile == null || Arguments.XMLFile.Trim() == string.Empty)
                 ReadSingleFileToDatabase(Arguments);
             else
                 ReadMultipleToDatabase(SettingData.Settings.SettingsFromXmlFile(Arguments.XMLFile));
@@ -143,22 +143,21 @@ namespace ExcelToDatabase
                     return CmdedArgs;
                 }
 
-                // The value starts after the first ':' and, only when no ':' is present, after the
-                // first '='. For example, /FileName:C:\a.xls yields C:\a.xls. With neither
+                // The value starts after the first ':' or '=', whichever comes first. For example,
+                // /FileName:C:\a.xls and /FileName=C:\a.xls yield C:\a.xls. With neither
                 // character, StringPos stays 0 and the value is the whole argument minus its first
                 // character.
                 int StringPos = 0;
                 if (Arg_Upper.Contains(":"))
                     StringPos = (Arg.IndexOf(":"));
-                else
-                {
-                    if(Arg_Upper.Contains("="))
-                        StringPos = (Arg.IndexOf("="));
-                }
+                if (Arg_Upper.Contains("=") && (StringPos == 0 || Arg.IndexOf("=") < StringPos))
+                    StringPos = (Arg.IndexOf("="));
 
                 string Term_lcl = Arg.Substring(StringPos + 1, (Arg.Length - StringPos - 1));
-                // Matching is by substring, and the checks do not stop at the first hit, so one
-                // argument can set several fields if its text contains more than one switch name.
+                // Matching is by substring of the switch part alone, so a value that holds a
+                // switch name sets nothing else.
+                if (StringPos > 0)
+                    Arg_Upper = Arg_Upper.Substring(0, StringPos);
                 if (Arg_Upper.Contains("SVRNAME"))
                 {
                     CmdedArgs.SVRName = Term_lcl;
@@ -206,8 +205,8 @@ namespace ExcelToDatabase
                     CmdedArgs.XMLFile = Term_lcl;
                 }
 
-                // A non-numeric row value only logs an error and keeps the default -1, so parsing
-                // continues and the bound counts as unset.
+                // A non-numeric row value logs an error and marks the rows invalid, so parsing
+                // continues and XStartEndRowValid stops the import.
                 try
                 {
                     if (Arg_Upper.Contains("XSTARTROW"))
@@ -218,6 +217,7 @@ namespace ExcelToDatabase
                 catch
                 {
                     WriteError(new ArgumentException("XStartRow is not a valid int32"));
+                    CmdedArgs.X_RowNotNumeric = true;
                 }
 
                 try
@@ -230,6 +230,7 @@ namespace ExcelToDatabase
                 catch
                 {
                     WriteError(new ArgumentException("XEndRow is not a valid int32"));
+                    CmdedArgs.X_RowNotNumeric = true;
                 }
             }
 
@@ -297,8 +298,7 @@ namespace ExcelToDatabase
         private static bool RequirementsValid(CmdArguments Arguments)
         {
             // A settings file that is non-blank skips all single-sheet checks. A blank or
-            // whitespace-only one falls through to them, and Main still takes the settings path
-            // whenever the value is not null.
+            // whitespace-only one falls through to them, and Main then imports the single sheet.
             if (!(Arguments.XMLFile == null || Arguments.XMLFile.Trim() == string.Empty))
                 return XMLFileValid(Arguments.XMLFile);
             
@@ -323,7 +323,8 @@ namespace ExcelToDatabase
             // A null resolver stops the document from loading external entities or DTDs while
             // parsing.
             XmlFile.XmlResolver = null;
-            XmlFile.Load(XmlFileStream);
+            using (XmlFileStream)
+                XmlFile.Load(XmlFileStream);
             XmlNodeList VersioningList = XmlFile.GetElementsByTagName("Versioning");
             bool VersioningIsValid = false;
             // The file passes if any text child of any Compatibility element under any Versioning
@@ -345,14 +346,11 @@ namespace ExcelToDatabase
 
             if (!VersioningIsValid)
             {
-                // On this return the stream is not disposed, and the file handle stays open until
-                // the process ends.
                 WriteError(new FileLoadException("XML Settings file is not compatible with this release of the Importer"));
                 return false;
             }
 
             XmlFile = null;
-            XmlFileStream.Dispose();
             return true;
         }
 
@@ -400,16 +398,15 @@ namespace ExcelToDatabase
         private static bool ServerConnectionInfoValid(CmdArguments Arguments)
         {
             bool Valid = true;
-            // Only a user name and password given together are checked. A user name without a
-            // password passes here, and that null password is passed to the connection.
-            if ((Arguments.USRName != null && Arguments.Password != null))
+            // Checked whenever a user name is given; a missing password counts as empty.
+            if (Arguments.USRName != null)
             {
                 // A blank user name with a non-empty password fails, as does a user name with an
-                // empty password. Both blank passes.
-                if (((Arguments.USRName.Trim() == string.Empty) && (Arguments.Password != string.Empty)))
+                // empty or missing password. Both blank passes.
+                if (((Arguments.USRName.Trim() == string.Empty) && !string.IsNullOrEmpty(Arguments.Password)))
                     Valid = false;
                 
-                if ((Arguments.USRName.Trim() != string.Empty) && (Arguments.Password == string.Empty))
+                if ((Arguments.USRName.Trim() != string.Empty) && string.IsNullOrEmpty(Arguments.Password))
                     Valid = false;
             }
 
@@ -419,6 +416,10 @@ namespace ExcelToDatabase
         private static bool XStartEndRowValid(CmdArguments Arguments)
         {
             bool Valid = true;
+            // A non-numeric bound was reported while the switches were read.
+            if (Arguments.X_RowNotNumeric)
+                return false;
+
             // Order and sign are checked only when both bounds are given. A single bound,
             // including a negative start with no end, is not validated.
             if (Arguments.X_EndRow == -1 || Arguments.X_StartRow == -1)
