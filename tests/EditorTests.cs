@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Drives the Connection Editor's own handlers on paths that open no dialog or message box.
+    // Drives the Connection Editor's own handlers; message boxes are answered by Answering.
     public class EditorTests
     {
         const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
@@ -33,6 +34,40 @@ namespace Tests
         static void Call(Form form, string method, params object[] args)
         {
             typeof(frmCreator).GetMethod(method, Hidden).Invoke(form, args.Length > 0 ? args : new object[] { null, null });
+        }
+
+        // Runs the action while a timer answers each message box it shows, in order; returns how many it showed.
+        static int Answering(Action action, params DialogResult[] answers)
+        {
+            Queue<DialogResult> queue = new Queue<DialogResult>(answers);
+            int shown = 0;
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                    if (box == null)
+                        return;
+                    shown++;
+                    box.DialogResult = queue.Count > 0 ? queue.Dequeue() : DialogResult.Abort;
+                };
+                timer.Start();
+                action();
+            }
+            return shown;
+        }
+
+        static void Select(Form form, int index)
+        {
+            TreeView tree = Find<TreeView>(form, "tvSettings");
+            tree.SelectedNode = tree.Nodes[index];
+            Call(form, "tvSettings_AfterSelect");
+        }
+
+        static string[] Entries(Form form)
+        {
+            return Find<TreeView>(form, "tvSettings").Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
         }
 
         static void AddEntry(Form form, string table, string sheet)
@@ -88,29 +123,56 @@ namespace Tests
                 AddEntry(form, "Sales", "1");
                 AddEntry(form, "Archive", "2");
                 Call(form, "SaveXMLFile", file);
+                // The entry left open when the file replaces the tree is saved as a new one.
+                Call(form, "OpenXMLFiles", new object[] { new[] { file } });
+                Find<TextBox>(form, "tbTableName").Text = "Draft";
+                Call(form, "btnSave_Click");
+                Assert.Equal(new[] { "Sales", "Archive", "Draft" }, Entries(form));
             }
             using (frmCreator form = NewForm())
             {
                 Call(form, "OpenXMLFiles", new object[] { new[] { file } });
-                Assert.Equal(new[] { "Sales", "Archive" }, Find<TreeView>(form, "tvSettings").Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { "Sales", "Archive" }, Entries(form));
             }
         }
 
         [Fact]
-        public void SavingAnEntryFromTheTreeUpdatesItsNode()
+        public void SwitchingEntriesAsksToSaveEveryChange()
         {
             using (frmCreator form = NewForm())
             {
                 AddEntry(form, "Sales", "1");
                 AddEntry(form, "Archive", "2");
+                Select(form, 0);
+                Find<CheckBox>(form, "cbTruncate").Checked = false;
+                Assert.Equal(1, Answering(() => Select(form, 1), DialogResult.Yes));
                 TreeView tree = Find<TreeView>(form, "tvSettings");
-                tree.SelectedNode = tree.Nodes[0].Nodes[0];
-                Call(form, "tvSettings_AfterSelect");
-                Assert.Equal("Sales", Find<TextBox>(form, "tbTableName").Text);
-                Find<TextBox>(form, "tbTableName").Text = "SalesCopy";
+                Assert.False(((Settings)tree.Nodes[0].Tag).TruncateTable);
+                Assert.Same(tree.Nodes[1], tree.SelectedNode);
+            }
+        }
+
+        [Fact]
+        public void AChangeThatFailsItsChecksKeepsItsEntryOpen()
+        {
+            using (frmCreator form = NewForm())
+            {
+                AddEntry(form, "Sales", "1");
+                AddEntry(form, "Archive", "2");
+                // Yes to saving the change, then OK to the message listing its problems.
+                Find<TextBox>(form, "tbTableName").Text = string.Empty;
+                Assert.Equal(2, Answering(() => Select(form, 0), DialogResult.Yes, DialogResult.OK));
+                Find<TextBox>(form, "tbTableName").Text = "Archive2";
                 Call(form, "btnSave_Click");
-                Assert.Equal(new[] { "SalesCopy", "Archive" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
-                Assert.Same(tree.Nodes[0], typeof(frmCreator).GetField("SelectedNode", Hidden).GetValue(form));
+                Assert.Equal(new[] { "Sales", "Archive2" }, Entries(form));
+
+                Find<TextBox>(form, "tbTableName").Text = string.Empty;
+                Find<TextBox>(form, "tbTimeout").Text = "abc";
+                Assert.Equal(2, Answering(() => Call(form, "btnNew_Click"), DialogResult.Yes, DialogResult.OK));
+                Find<TextBox>(form, "tbTableName").Text = "Archive3";
+                Find<TextBox>(form, "tbTimeout").Text = "30";
+                Call(form, "btnSave_Click");
+                Assert.Equal(new[] { "Sales", "Archive3" }, Entries(form));
             }
         }
     }

@@ -51,6 +51,7 @@ namespace SettingsCreator
             tbSvrName.TextChanged += new EventHandler(HasChanged);
             tbDbName.TextChanged += new EventHandler(HasChanged);
             rbAuthWindows.CheckedChanged += new EventHandler(HasChanged);
+            cbTruncate.CheckedChanged += new EventHandler(HasChanged);
             tbUsername.TextChanged += new EventHandler(HasChanged);
             tbPassword.TextChanged += new EventHandler(HasChanged);
             tbSheetNumber.TextChanged += new EventHandler(HasChanged);
@@ -82,6 +83,8 @@ namespace SettingsCreator
                     if (!Save())
                         return;
             }
+            // Saved or declined, the changes are settled once another setting opens.
+            requiresSave = false;
             
             // While this flag is set, HasChanged ignores the text and radio changes that loading
             // fires, so opening a setting does not mark it as needing a save.
@@ -163,18 +166,21 @@ namespace SettingsCreator
             get { return "1"; }
         }
         /// <summary>
-        /// Builds a fresh connection string from the current fields. int.Parse throws on a
-        /// non-numeric timeout, so callers must have validated tbTimeout first, as Save does
+        /// Builds a fresh connection string from the current fields. A non-numeric timeout, which
+        /// only New can pass here unchecked, gives the default of 30; Save validates it first
         /// through DataCorrect.
         /// </summary>
         ExcelToDB.ConnectionString ConnectionString()
         {
             ExcelToDB.SvrDbInfo dbinfo = new ExcelToDB.SvrDbInfo(tbSvrName.Text, tbDbName.Text, tbTableName.Text);
+            int timeout;
+            if (!int.TryParse(tbTimeout.Text, out timeout))
+                timeout = 30;
 
             if (rbAuthWindows.Checked)
-                return new ExcelToDB.ConnectionString(dbinfo, int.Parse(tbTimeout.Text));
+                return new ExcelToDB.ConnectionString(dbinfo, timeout);
             else
-                return new ExcelToDB.ConnectionString(dbinfo, int.Parse(tbTimeout.Text), tbUsername.Text, tbPassword.Text);
+                return new ExcelToDB.ConnectionString(dbinfo, timeout, tbUsername.Text, tbPassword.Text);
         }
 
         #endregion
@@ -347,12 +353,16 @@ namespace SettingsCreator
             if (SelectedNode != null)
             {
                 tvSettings.AfterSelect -= tvSettings_AfterSelect;
+                // Only a selection within this entry goes back to its node; a click on another
+                // entry that asked for this save keeps that entry selected.
+                bool selectedWithin = tvSettings.SelectedNode != null && GetParentNode(tvSettings.SelectedNode) == SelectedNode;
                 TreeNode updated = CurrentSetting.ToNode();
                 SelectedNode.Text = updated.Text;
                 SelectedNode.Nodes.Clear();
                 foreach (TreeNode child in updated.Nodes)
                     SelectedNode.Nodes.Add((TreeNode)child.Clone());
-                tvSettings.SelectedNode = SelectedNode;
+                if (selectedWithin)
+                    tvSettings.SelectedNode = SelectedNode;
                 tvSettings.AfterSelect += tvSettings_AfterSelect;
             }
             else
@@ -390,8 +400,9 @@ namespace SettingsCreator
             OpenSetting(newsetting);
 
             // Cleared after OpenSetting so that the next Save adds a new node instead of treating
-            // this as the selected entry.
-            SelectedNode = null;
+            // this as the selected entry. A cancelled open keeps the old entry and its node.
+            if (CurrentSetting == newsetting)
+                SelectedNode = null;
         }
         
         private void btnSave_Click(object sender, EventArgs e)
@@ -407,7 +418,9 @@ namespace SettingsCreator
             if (selNode != null)
                 OpenSetting(selNode.Tag as SettingData.Settings);
 
-            SelectedNode = selNode;
+            // A cancelled open keeps the setting being edited, and so its node.
+            if (CurrentSetting == selNode.Tag)
+                SelectedNode = selNode;
         }
 
         private void btnExcelFileLocation_Click(object sender, EventArgs e)
@@ -514,6 +527,8 @@ namespace SettingsCreator
         private void OpenXMLFiles(string[] FileLocations)
         {
             tvSettings.Nodes.Clear();
+            // The open setting's node went with the tree, so its next Save adds it anew.
+            SelectedNode = null;
 
             foreach (string filename in FileLocations)
             {
