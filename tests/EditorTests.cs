@@ -70,11 +70,11 @@ namespace Tests
             return Find<TreeView>(form, "tvSettings").Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
         }
 
-        static void AddEntry(Form form, string table, string sheet)
+        static void AddEntry(Form form, string table, string sheet, string server = "127.0.0.1,1433")
         {
             Call(form, "btnNew_Click");
             Find<TextBox>(form, "tbExcelFile").Text = "data/sales.xlsx";
-            Find<TextBox>(form, "tbSvrName").Text = "127.0.0.1,1433";
+            Find<TextBox>(form, "tbSvrName").Text = server;
             Find<TextBox>(form, "tbDbName").Text = "Shop";
             Find<RadioButton>(form, "rbAuthSQL").Checked = true;
             Find<TextBox>(form, "tbUsername").Text = StandIn.User;
@@ -136,6 +136,39 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void ASavedFileImportsWithItsPasswordKeptOut()
+        {
+            string file = Path.GetTempFileName();
+            using (StandIn standIn = new StandIn())
+            using (frmCreator form = NewForm())
+            {
+                AddEntry(form, "Kept", "1", standIn.Server);
+                Call(form, "SaveXMLFile", file);
+                Assert.DoesNotContain(StandIn.Password, File.ReadAllText(file));
+                Programs.Import("/XMLFile:" + file);
+                Assert.Equal(3, standIn.Read("Kept").Rows.Count);
+            }
+        }
+
+        [Fact]
+        public void SavingAnEntryFromTheTreeUpdatesItsNode()
+        {
+            using (frmCreator form = NewForm())
+            {
+                AddEntry(form, "Sales", "1");
+                AddEntry(form, "Archive", "2");
+                TreeView tree = Find<TreeView>(form, "tvSettings");
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                Call(form, "tvSettings_AfterSelect");
+                Assert.Equal("Sales", Find<TextBox>(form, "tbTableName").Text);
+                Find<TextBox>(form, "tbTableName").Text = "SalesCopy";
+                Call(form, "btnSave_Click");
+                Assert.Equal(new[] { "SalesCopy", "Archive" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Same(tree.Nodes[0], typeof(frmCreator).GetField("SelectedNode", Hidden).GetValue(form));
+            }
+        }
+    
         [Fact]
         public void SwitchingEntriesAsksToSaveEveryChange()
         {

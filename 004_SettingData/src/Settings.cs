@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Xml;
 using System.Text;
+using System.Security.Cryptography;
 using System.Windows.Forms;
 using ExcelToDB;
 
@@ -100,7 +101,7 @@ namespace SettingData
                         if (subNode.Name == "Table") table = subNode.InnerText;
                         if (subNode.Name == "Authentication") trusted = (subNode.InnerText == "Trusted");
                         if (subNode.Name == "Username") username = subNode.InnerText;
-                        if (subNode.Name == "Password") password = subNode.InnerText;
+                        if (subNode.Name == "Password") password = UnprotectPassword(subNode.InnerText);
                         if (subNode.Name == "Timeout") timeout = Convert.ToInt32(subNode.InnerText);
                     }
                 }
@@ -166,7 +167,8 @@ namespace SettingData
             // Create the new XML document.
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(fs);
+            using (fs)
+                doc.Load(fs);
             XmlNodeList nodes = doc.GetElementsByTagName("Setting");
             fs.Close();
 
@@ -178,6 +180,35 @@ namespace SettingData
 
         // Versions for backward compatibility
         private static string Version1001 { get { return "1.0.0.1"; } }
+
+        /// <summary>
+        /// The password is written protected for the current user (DPAPI), never as plain text.
+        /// </summary>
+        private static string ProtectPassword(string Password)
+        {
+            if (string.IsNullOrEmpty(Password))
+                return Password;
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// A file written before passwords were protected holds the plain password, which is read as it stands.
+        /// </summary>
+        private static string UnprotectPassword(string Text)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Text), null, DataProtectionScope.CurrentUser));
+            }
+            catch (FormatException)
+            {
+                return Text;
+            }
+            catch (CryptographicException)
+            {
+                return Text;
+            }
+        }
 
         private static byte[] StrToByteArray(string str)
         {
@@ -314,7 +345,7 @@ namespace SettingData
             SQLNode.AppendChild(NodeWithValue(Doc, "Table", this.ConnectionString.D_Info.TBLName));
             SQLNode.AppendChild(NodeWithValue(Doc, "Authentication", this.ConnectionString.TrustedConnection ? "Trusted" : "Sql"));
             SQLNode.AppendChild(NodeWithValue(Doc, "Username", this.ConnectionString.UserName));
-            SQLNode.AppendChild(NodeWithValue(Doc, "Password", this.ConnectionString.Password));
+            SQLNode.AppendChild(NodeWithValue(Doc, "Password", ProtectPassword(this.ConnectionString.Password)));
             SQLNode.AppendChild(NodeWithValue(Doc, "Timeout", this.ConnectionString.Timeout.ToString()));
 
             rootNode.AppendChild(SQLNode);
