@@ -192,7 +192,8 @@ namespace SettingData
         }
 
         /// <summary>
-        /// A file written before passwords were protected holds the plain password, which is read as it stands.
+        /// A file written before passwords were protected holds the plain password, which is read
+        /// as it stands.
         /// </summary>
         private static string UnprotectPassword(string Text)
         {
