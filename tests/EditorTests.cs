@@ -36,7 +36,8 @@ namespace Tests
             typeof(frmCreator).GetMethod(method, Hidden).Invoke(form, args.Length > 0 ? args : new object[] { null, null });
         }
 
-        // Runs the action while a timer answers each message box it shows, in order; returns how many it showed.
+        // Runs the action while a timer answers each message box it shows, in order; returns how
+        // many it showed.
         static int Answering(Action action, params DialogResult[] answers)
         {
             Queue<DialogResult> queue = new Queue<DialogResult>(answers);
@@ -168,7 +169,7 @@ namespace Tests
                 Assert.Same(tree.Nodes[0], typeof(frmCreator).GetField("SelectedNode", Hidden).GetValue(form));
             }
         }
-    
+
         [Fact]
         public void SwitchingEntriesAsksToSaveEveryChange()
         {

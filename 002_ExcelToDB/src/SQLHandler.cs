@@ -115,23 +115,24 @@ namespace ExcelToDB {
                 return;
             }
             System.Data.SqlClient.SqlConnection sqlConn = new System.Data.SqlClient.SqlConnection(ConnInfo.ToString());
+            System.Data.SqlClient.SqlBulkCopy BulkInsert = null;
             try {
                 WriteMessage("Processing Information from the Excel Document");
                 sqlConn.Open();
-                using(System.Data.SqlClient.SqlBulkCopy BulkInsert = new System.Data.SqlClient.SqlBulkCopy(sqlConn)) {
-                    // Unquoted on purpose; SqlBulkCopy takes the raw, possibly schema-qualified name.
-                    BulkInsert.DestinationTableName = this.ConnInfo.D_Info.TBLName;
-                    // With no column mappings, columns are matched by position, so the DataTable
-                    // column order must match the destination table.
-                    BulkInsert.WriteToServer(RowsFromCollection(Table.Rows));
-                    BulkInsert.Close();
-                }
+                BulkInsert = new System.Data.SqlClient.SqlBulkCopy(sqlConn);
+                // Unquoted on purpose; SqlBulkCopy takes the raw, possibly schema-qualified name.
+                BulkInsert.DestinationTableName = this.ConnInfo.D_Info.TBLName;
+                // With no column mappings, columns are matched by position, so the DataTable
+                // column order must match the destination table.
+                BulkInsert.WriteToServer(RowsFromCollection(Table.Rows));
+                BulkInsert.Close();
                 // The count reported is the row count of the source table, not a server-confirmed
                 // number.
                 WriteMessage(string.Concat("Successfully Processed [", Table.Rows.Count, "] Rows"));
             } catch(Exception exc) {
                 WriteError(exc);
             } finally {
+                if(BulkInsert != null) BulkInsert.Close();
                 if(sqlConn != null) sqlConn.Close();
             }
         }
