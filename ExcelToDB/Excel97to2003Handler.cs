@@ -101,8 +101,7 @@ namespace ExcelToDB {
                     throw new IndexOutOfRangeException("SheetNumIndex is greater than total Worksheets");
                 }
                 try {
-                    Worksheet ws = null;
-                    ws = wks.Worksheets[SheetNumIndex];
+                    Worksheet ws = wks.Worksheets[SheetNumIndex];
                     tblStructure.TableName = ws.Name;
                     // LastRowIndex is 0-based, and so is Cells[row, col] in this library.
                     int lastRow = ws.Cells.LastRowIndex;

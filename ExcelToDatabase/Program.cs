@@ -192,12 +192,12 @@ namespace ExcelToDatabase
                 {
                     // Only an exact "T" gives true, and any other value, including "True", gives
                     // false.
-                    CmdedArgs.XHeader = Term_lcl == "T" ? true : false;
+                    CmdedArgs.XHeader = Term_lcl == "T";
                 }
 
                 if (Arg_Upper.Contains("TRNCTTBL"))
                 {
-                    CmdedArgs.TrnctTBL = Term_lcl == "T" ? true : false;
+                    CmdedArgs.TrnctTBL = Term_lcl == "T";
                 }
 
                 if (Arg_Upper.Contains("XMLFILE"))

@@ -22,7 +22,7 @@ namespace SettingData
         public int SheetNumber { get { return this.sheetNumber; } set { this.sheetNumber = value; } }
 
         public ExcelSheetInfo(bool HasHeader, int SheetNumber)
-            : this(HasHeader, HasHeader == true ? 2 : 1, -1, SheetNumber) { }
+            : this(HasHeader, HasHeader ? 2 : 1, -1, SheetNumber) { }
 
         public ExcelSheetInfo(int StartRow, int EndRow, int SheetNumber)
             : this(false, StartRow, EndRow, SheetNumber) { }
@@ -170,7 +170,6 @@ namespace SettingData
             using (fs)
                 doc.Load(fs);
             XmlNodeList nodes = doc.GetElementsByTagName("Setting");
-            fs.Close();
 
             return SettingsFromXmlNodeList(nodes);
         }
