@@ -70,7 +70,7 @@ namespace SettingsCreator
             tbUsername.Text = string.Empty;
             tbPassword.Text = string.Empty;
             tbRowStart.Text = "2";
-            tbRowEnd.Text = "Max";
+            tbRowEnd.Text = RowEndMax;
             tbTimeout.Text = "30";
             tbTableName.Text = string.Empty;
         }
@@ -343,7 +343,7 @@ namespace SettingsCreator
                 CurrentSetting.SheetInfo = new SettingData.ExcelSheetInfo(true, int.Parse(tbSheetNumber.Text));
             else
                 CurrentSetting.SheetInfo = new SettingData.ExcelSheetInfo(tbRowStart.Text.ToUpper().Trim() == "MIN" ? -1 : int.Parse(tbRowStart.Text)
-                    , tbRowEnd.Text.ToUpper().Trim() == "MAX" ? -1 : int.Parse(tbRowEnd.Text)
+                    , tbRowEnd.Text.ToUpper().Trim() == RowEndMax.ToUpper() ? -1 : int.Parse(tbRowEnd.Text)
                     , int.Parse(tbSheetNumber.Text));
 
             CurrentSetting.TruncateTable = cbTruncate.Checked;
